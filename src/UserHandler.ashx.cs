@@ -8,13 +8,14 @@ using System.IO;
 
 namespace EasyUIDemo
 {
-    public class UserHandler : IHttpHandler
+    public class UserHandler : IHttpHandler, System.Web.SessionState.IRequiresSessionState
     {
         HttpRequest Request;
         HttpResponse Response;
         System.Web.SessionState.HttpSessionState Session;
         HttpServerUtility Server;
         HttpCookie myCookie;
+        static List<User> addedUsers = new List<User>();
         public void ProcessRequest(HttpContext context)
         {
             context.Response.Buffer = true;
@@ -55,7 +56,7 @@ namespace EasyUIDemo
                myCookie.Expires = DateTime.Now.AddYears(1);
                Response.Cookies.Add(myCookie);
            }
-           else if (txtUserName == ConfigurationManager.AppSettings["username1"].ToString() && txtpwd == ConfigurationManager.AppSettings["password1"].ToString())
+           else if (txtUserName == ConfigurationManager.AppSettings["username2"].ToString() && txtpwd == ConfigurationManager.AppSettings["password2"].ToString())
            {
                strTemp = "{\"TypeId\":\"" + 2 + "\"},";
                myCookie = new HttpCookie("userInfo");
@@ -82,6 +83,14 @@ namespace EasyUIDemo
             StringBuilder str = new StringBuilder();
             string strTemp = string.Empty;
             str.Append("{\"LoginType\":[");
+            lock (addedUsers)
+            {
+                addedUsers.Add(new User { UserName = txtUserName, Password = txtpwd });
+            }
+            strTemp = "{\"TypeId\":\"" + 1 + "\"}";
+            str.Append(strTemp);
+            str.Append("]}");
+            Response.Write(str);
         }
 
         public void Logout()
@@ -175,6 +184,10 @@ namespace EasyUIDemo
             list.Add(new User { UserName = "ralletec1", Password = "1234" });
             list.Add(new User { UserName = "ralletec2", Password = "1235" });
             list.Add(new User { UserName = "ralletec3", Password = "1236" });
+            lock (addedUsers)
+            {
+                list.AddRange(addedUsers);
+            }
 
             StringBuilder str = new StringBuilder();
             string strTemp = string.Empty;
@@ -182,7 +195,7 @@ namespace EasyUIDemo
             int number = 1; //indexpage
             if (Request["page"] != null)
             {
-                Int32.TryParse(Request["page"], out page);
+                Int32.TryParse(Request["page"], out number);
             }
             // 这就是一个字符串转换成为数字的函数TryParse
 
@@ -199,8 +212,8 @@ namespace EasyUIDemo
              * 我们知道控制数据返回10条就是从数据内存中一定位置开始，然后获取10条
              * 
              * */
-            int m = (page - 1) * rows;
-            int end = Math.Min(page * rows, list.Count);
+            int m = (number - 1) * list_number;
+            int end = Math.Min(number * list_number, list.Count);
 
 
             for (; m < end; m++)
@@ -210,7 +223,7 @@ namespace EasyUIDemo
                     list[m].UserName, list[m].Password);
                 caseTemp += "},";
             }
-            caseTemp = caseTemp.Substring(0, caseTemp.Length - 1);
+            caseTemp = caseTemp.TrimEnd(',');
             caseTemp += "]}";
             Response.Write(caseTemp);
         }
