@@ -1,0 +1,103 @@
+using System.Diagnostics;
+using System.Text.Json;
+using Xunit;
+
+namespace EasyUIDemo.Tests;
+
+// Starts the site through ./run.sh, as a user does, and stops its whole process tree when the tests end.
+public sealed class Site : IDisposable
+{
+    public readonly HttpClient Http = new(new HttpClientHandler { UseCookies = false, AllowAutoRedirect = false })
+    {
+        BaseAddress = new Uri("http://127.0.0.1:8080/")
+    };
+    readonly Process run;
+
+    public Site()
+    {
+        var root = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(root, "run.sh"))) root = Path.GetDirectoryName(root)!;
+        run = Process.Start(new ProcessStartInfo("bash", "run.sh") { WorkingDirectory = root })!;
+        for (var deadline = DateTime.Now.AddMinutes(3); ; Thread.Sleep(1000))
+        {
+            try
+            {
+                if (Http.GetAsync("_Default.aspx").Result.IsSuccessStatusCode) return;
+            }
+            catch (AggregateException) when (DateTime.Now < deadline && !run.HasExited) { }
+        }
+    }
+
+    public HttpResponseMessage Post(params string[] form)
+    {
+        var fields = form.Chunk(2).Select(f => KeyValuePair.Create(f[0], f[1]));
+        return Http.PostAsync("UserHandler.ashx", new FormUrlEncodedContent(fields)).Result;
+    }
+
+    public JsonElement Json(params string[] form) =>
+        JsonDocument.Parse(Post(form).Content.ReadAsStringAsync().Result).RootElement;
+
+    public void Dispose()
+    {
+        run.Kill(entireProcessTree: true);
+        run.WaitForExit();
+    }
+}
+
+public class SiteTests(Site site) : IClassFixture<Site>
+{
+    static string TypeId(JsonElement answer, string list = "LoginType") => answer.GetProperty(list)[0].GetProperty("TypeId").GetString()!;
+
+    [Theory]
+    [InlineData("admin", "admin123", "1")]
+    [InlineData("guest", "guest123", "2")]
+    [InlineData("admin", "guest123", "0")]
+    public void Login_answers_the_account_type_and_sets_the_cookie_only_when_it_matches(string user, string password, string type)
+    {
+        var answer = site.Post("action", "Login", "username", user, "password", password);
+        Assert.Equal(type, TypeId(JsonDocument.Parse(answer.Content.ReadAsStringAsync().Result).RootElement));
+        var cookie = answer.Headers.TryGetValues("Set-Cookie", out var c) ? string.Join(";", c) : "";
+        Assert.Equal(type != "0", cookie.Contains($"userInfo=username={user}&password={password}"));
+    }
+
+    [Fact]
+    public void List_pages_the_users_with_defaults_and_an_empty_page_past_the_end()
+    {
+        var page = site.Json("action", "List", "page", "2", "rows", "3").GetProperty("rows");
+        Assert.Equal(["ralletec3", "ralletec", "ralletec1"], page.EnumerateArray().Select(u => u.GetProperty("UserName").GetString()));
+        var first = site.Json("action", "List").GetProperty("rows");
+        Assert.Equal(10, first.GetArrayLength());
+        Assert.Equal("ralletec", first[0].GetProperty("UserName").GetString());
+        Assert.Equal(0, site.Json("action", "List", "page", "1000").GetProperty("rows").GetArrayLength());
+    }
+
+    [Fact]
+    public void Add_puts_each_user_after_the_listed_ones()
+    {
+        var total = site.Json("action", "List").GetProperty("total").GetInt32();
+        Assert.Equal("1", TypeId(site.Json("action", "Add", "username", "ann", "password", "a1")));
+        Assert.Equal("1", TypeId(site.Json("action", "Add", "username", "ben", "password", "b2")));
+        var list = site.Json("action", "List", "page", "1", "rows", "1000");
+        Assert.Equal(total + 2, list.GetProperty("total").GetInt32());
+        var rows = list.GetProperty("rows").EnumerateArray().TakeLast(2).Select(u => u.GetProperty("UserName").GetString() + "/" + u.GetProperty("Password").GetString());
+        Assert.Equal(["ann/a1", "ben/b2"], rows);
+    }
+
+    [Fact]
+    public void Logout_expires_the_cookie()
+    {
+        var request = new HttpRequestMessage(HttpMethod.Post, "UserHandler.ashx?action=Logout");
+        request.Headers.Add("Cookie", "userInfo=username=admin&password=admin123");
+        var answer = site.Http.SendAsync(request).Result;
+        Assert.Equal(200, (int)answer.StatusCode);
+        var cookie = answer.Headers.GetValues("Set-Cookie").Single(c => c.StartsWith("userInfo="));
+        var expires = DateTime.Parse(cookie.Split("expires=")[1].Split(';')[0]);
+        Assert.True(expires < DateTime.Now);
+    }
+
+    [Fact]
+    public void An_unknown_action_is_not_found()
+    {
+        Assert.Equal(404, (int)site.Post("action", "ProcessRequest").StatusCode);
+    }
+}
