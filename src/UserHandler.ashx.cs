@@ -230,9 +230,23 @@ namespace EasyUIDemo
         public void DeleteFile()
         {
             string strName = Request["Name"].ToString();
+            string strPath = Server.MapPath("~/Upload/" + strName);
+            if (Directory.Exists(strPath))
+            {
+                Directory.Delete(strPath, true);
+            }
         }
         public void GetFileType()
         {
+            StringBuilder str = new StringBuilder();
+            str.Append("[");
+            foreach (string strType in ConfigurationManager.AppSettings["FileType"].Split(','))
+            {
+                str.Append("{\"FileType\":\"" + strType + "\"},");
+            }
+            str = str.Remove(str.Length - 1, 1);
+            str.Append("]");
+            Response.Write(str);
         }
         public void UploadFile()
         {
@@ -247,12 +261,16 @@ namespace EasyUIDemo
                 && !(string.IsNullOrEmpty(uploSubDoc.FileName)))
             {
                 string strFileName = Path.GetFileName(FileName);
+                string strPath = Server.MapPath("~/Upload/" + strName + "/" + FileType);
+                Directory.CreateDirectory(strPath);
+                uploSubDoc.SaveAs(Path.Combine(strPath, strFileName));
             }
         }
         public void IsSubNameExist()
         {
             string strName = Request["SubName"].ToString();
             StringBuilder str = new StringBuilder();
+            str.Append("{\"IsExist\":[{\"TypeId\":\"" + (Directory.Exists(Server.MapPath("~/Upload/" + strName)) ? 1 : 0) + "\"}");
             str.Append("]}");
             Response.Write(str);
         }

@@ -95,6 +95,57 @@ public class SiteTests(Site site) : IClassFixture<Site>
         Assert.True(expires < DateTime.Now);
     }
 
+    static string Unique(string name) => name + Guid.NewGuid().ToString("N")[..8];
+
+    void Upload(string name, string type, string fileName, byte[] bytes)
+    {
+        var form = new MultipartFormDataContent
+        {
+            { new StringContent(name), "Name" }, { new StringContent(type), "FileType" },
+            { new StringContent(fileName), "FileName" }, { new ByteArrayContent(bytes), "File", fileName }
+        };
+        Assert.Equal(200, (int)site.Http.PostAsync("UserHandler.ashx?action=UploadFile", form).Result.StatusCode);
+    }
+
+    string IsExist(string name) => TypeId(site.Json("action", "IsSubNameExist", "SubName", name), "IsExist");
+
+    [Fact]
+    public void GetFileType_lists_the_configured_types()
+    {
+        var types = site.Json("action", "GetFileType").EnumerateArray().Select(t => t.GetProperty("FileType").GetString());
+        Assert.Equal(["Word", "Excel", "PDF", "Image"], types);
+    }
+
+    [Fact]
+    public void UploadFile_keeps_each_document_under_its_name_and_type()
+    {
+        var (first, second) = (Unique("plan"), Unique("scan"));
+        byte[] one = [0, 1, 2, 255, 13, 10], two = "second document"u8.ToArray();
+        Upload(first, "Word", "plan.doc", one);
+        Upload(second, "Image", "scan.png", two);
+        Assert.Equal(["1", "1"], [IsExist(first), IsExist(second)]);
+        Assert.Equal(one, site.Http.GetByteArrayAsync($"Upload/{first}/Word/plan.doc").Result);
+        Assert.Equal(two, site.Http.GetByteArrayAsync($"Upload/{second}/Image/scan.png").Result);
+    }
+
+    [Fact]
+    public void UploadFile_saves_no_empty_file()
+    {
+        var name = Unique("empty");
+        Upload(name, "PDF", "empty.pdf", []);
+        Assert.Equal("0", IsExist(name));
+    }
+
+    [Fact]
+    public void DeleteFile_removes_that_document_and_leaves_the_other()
+    {
+        var (gone, kept) = (Unique("gone"), Unique("kept"));
+        Upload(gone, "PDF", "a.pdf", [1]);
+        Upload(kept, "PDF", "b.pdf", [2]);
+        site.Post("action", "DeleteFile", "Name", gone);
+        Assert.Equal(["0", "1"], [IsExist(gone), IsExist(kept)]);
+    }
+
     [Fact]
     public void An_unknown_action_is_not_found()
     {
