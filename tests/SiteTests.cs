@@ -18,14 +18,16 @@ public sealed class Site : IDisposable
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "run.sh"))) root = Path.GetDirectoryName(root)!;
         run = Process.Start(new ProcessStartInfo("bash", "run.sh") { WorkingDirectory = root })!;
-        for (var deadline = DateTime.Now.AddMinutes(3); ; Thread.Sleep(1000))
+        for (var deadline = DateTime.Now.AddMinutes(3); DateTime.Now < deadline && !run.HasExited; Thread.Sleep(1000))
         {
             try
             {
                 if (Http.GetAsync("_Default.aspx").Result.IsSuccessStatusCode) return;
             }
-            catch (AggregateException) when (DateTime.Now < deadline && !run.HasExited) { }
+            catch (AggregateException) { }
         }
+        Dispose();
+        throw new TimeoutException("The site did not start through run.sh.");
     }
 
     public HttpResponseMessage Post(params string[] form)
