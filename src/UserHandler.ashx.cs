@@ -52,7 +52,7 @@ namespace EasyUIDemo
                strTemp = "{\"TypeId\":\"" + 1 + "\"},";
                myCookie = new HttpCookie("userInfo");
                myCookie["username"] = txtUserName;
-               myCookie["password"] = txtpwd;
+               myCookie.HttpOnly = true;
                myCookie.Expires = DateTime.Now.AddYears(1);
                Response.Cookies.Add(myCookie);
            }
@@ -61,7 +61,7 @@ namespace EasyUIDemo
                strTemp = "{\"TypeId\":\"" + 2 + "\"},";
                myCookie = new HttpCookie("userInfo");
                myCookie["username"] = txtUserName;
-               myCookie["password"] = txtpwd;
+               myCookie.HttpOnly = true;
                myCookie.Expires = DateTime.Now.AddYears(1);
                Response.Cookies.Add(myCookie);
            }

@@ -58,8 +58,8 @@ public class SiteTests(Site site) : IClassFixture<Site>
     {
         var answer = site.Post("action", "Login", "username", user, "password", password);
         Assert.Equal(type, TypeId(JsonDocument.Parse(answer.Content.ReadAsStringAsync().Result).RootElement));
-        var cookie = answer.Headers.TryGetValues("Set-Cookie", out var c) ? string.Join(";", c) : "";
-        Assert.Equal(type != "0", cookie.Contains($"userInfo=username={user}&password={password}"));
+        var cookie = answer.Headers.TryGetValues("Set-Cookie", out var c) ? c.FirstOrDefault(v => v.StartsWith("userInfo=")) ?? "" : "";
+        Assert.Equal(type != "0", cookie.StartsWith($"userInfo=username={user};") && cookie.Contains("; HttpOnly", StringComparison.OrdinalIgnoreCase));
     }
 
     [Fact]
@@ -89,7 +89,7 @@ public class SiteTests(Site site) : IClassFixture<Site>
     public void Logout_expires_the_cookie()
     {
         var request = new HttpRequestMessage(HttpMethod.Post, "UserHandler.ashx?action=Logout");
-        request.Headers.Add("Cookie", "userInfo=username=admin&password=admin123");
+        request.Headers.Add("Cookie", "userInfo=username=admin");
         var answer = site.Http.SendAsync(request).Result;
         Assert.Equal(200, (int)answer.StatusCode);
         var cookie = answer.Headers.GetValues("Set-Cookie").Single(c => c.StartsWith("userInfo="));
