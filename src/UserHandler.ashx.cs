@@ -189,9 +189,6 @@ namespace EasyUIDemo
                 list.AddRange(addedUsers);
             }
 
-            StringBuilder str = new StringBuilder();
-            string strTemp = string.Empty;
-
             int number = 1; //indexpage
             if (Request["page"] != null)
             {
@@ -252,7 +249,6 @@ namespace EasyUIDemo
         {
             string strName = Request["Name"].ToString();
             string FileType = Request["FileType"].ToString();
-            DateTime dtNow = System.DateTime.Now;
             string FileName = Request["FileName"].ToString();
             HttpPostedFile uploSubDoc = Request.Files[0];
 
